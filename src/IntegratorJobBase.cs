@@ -67,12 +67,14 @@ namespace ExternalIntegration.ExternalIntegratorBase
             var query = "SELECT * FROM Win32_Service " +
                         "where ProcessId = " + pid;
 
-            var searcher = new ManagementObjectSearcher(query);
+            using var searcher = new ManagementObjectSearcher(query);
             if (searcher != null)
             {
-                foreach (ManagementObject service in searcher.Get())
+                using var services = searcher.Get();
+                foreach (ManagementObject service in services)
                 {
                     CurrentServiceName = service["Name"].ToString();
+                    service.Dispose();
 
                 }
             }
@@ -204,9 +206,9 @@ namespace ExternalIntegration.ExternalIntegratorBase
         }
 
         /// <summary>
-        /// Reads page after page until something has been claimed into finalItems or a page comes
-        /// back empty. Because finalItems is shared between both passes, a second pass stops after
-        /// its first page whenever the first pass already claimed items.
+        /// Reads page after page until something has been claimed into finalItems, a page comes
+        /// back empty or a read fails. Because finalItems is shared between both passes, a second
+        /// pass stops after its first page whenever the first pass already claimed items.
         /// </summary>
         private void GetItems(string queryToExecute, int queryMaximumNumberOfItems, PagedList<PlatformExternalItemGetNextConfiguredItemsQueryResultSet> finalItems, ref int startIndex, ref int endIndex, ref bool searchItems)
         {
@@ -216,12 +218,12 @@ namespace ExternalIntegration.ExternalIntegratorBase
                 #region Scope Block
                 try
                 {
-                    // A failed read is logged and the loop goes on with the value items held
-                    // before, which is null only on the very first page.
+                    // A failed read is logged and ends the search.
                     items = PlatformExternalItem.Repository.GetCustomList<PlatformExternalItemGetNextConfiguredItemsQueryResultSet>(GetNewParameters(startIndex, endIndex), queryToExecute, true);
                 }
                 catch (Exception ex)
                 {
+                    items = null;
                     LogHelper.Instance.Error(ex.GetAllMessagesAndStackTrace());
                 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.Json;
+using System.Threading.Tasks;
 using ExternalIntegration.ExternalIntegratorBase;
 using Fenlalio.CommonLibrary.Common;
 using Fenlalio.CommonLibrary.Entities.Communications;
@@ -42,6 +43,14 @@ namespace ExternalIntegration.Tests
             NewStore("INSERT INTO PlatformExternalItem (Id, CompanyCode) VALUES (1, NULL), (2, NULL), (3, NULL), (4, 'C1'), (5, 'C1'), (6, 'C1');");
             Assert.Equal(4, NewJob(4).Poll());
             Assert.Equal("1,2,4,5", Ids("State = 2 AND ExecutedBy = @Executor"));
+            Assert.Equal("3,6", Ids("State = 0"));
+
+            // The store goes down after a page is read: the claim of item 6 fails, so does the
+            // next page's read, and the search ends without claiming anything.
+            Scalar("CREATE TRIGGER Down BEFORE UPDATE ON PlatformExternalItem BEGIN DELETE FROM StoredQuery; SELECT RAISE(FAIL, 'down'); END;");
+            var poll = Task.Run(NewJob(4).Poll);
+            Assert.True(poll.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(0, poll.Result);
             Assert.Equal("3,6", Ids("State = 0"));
         }
 
