@@ -1,4 +1,4 @@
-// Stand-in for the maker's business transaction: keeps what it is given for its block; nothing commits one, so it opens no database transaction.
+// Stand-in for the maker's business transaction: marks a block and does nothing else; nothing commits one, so it opens no database transaction.
 using System;
 
 namespace Fenlalio.CommonLibrary.BusinessTransactions
@@ -19,18 +19,7 @@ namespace Fenlalio.CommonLibrary.BusinessTransactions
 
     public class BusinessTransaction : IDisposable
     {
-        private readonly string purpose;
-        private readonly ApplicationInfo applicationInfo;
-        private readonly SessionInfo sessionInfo;
-        private readonly ProcessInfo processInfo;
-
-        public BusinessTransaction(string purpose, ApplicationInfo applicationInfo, SessionInfo sessionInfo, ProcessInfo processInfo, bool flag)
-        {
-            this.purpose = purpose;
-            this.applicationInfo = applicationInfo;
-            this.sessionInfo = sessionInfo;
-            this.processInfo = processInfo;
-        }
+        public BusinessTransaction(string purpose, ApplicationInfo applicationInfo, SessionInfo sessionInfo, ProcessInfo processInfo, bool flag) { }
 
         public void Dispose() { }
     }
