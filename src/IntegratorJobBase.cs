@@ -98,7 +98,7 @@ namespace ExternalIntegration.ExternalIntegratorBase
         }
 
         /// <summary>
-        /// Method ommited. Nothing to do here.
+        /// Nothing to do here.
         /// </summary>
         protected override void RecoverItems(){ }
 
@@ -161,8 +161,6 @@ namespace ExternalIntegration.ExternalIntegratorBase
             // same pending rows and both mark them as Executing.
             lock (typeof(PlatformExternalItem))
             {
-                #region Scope Block
-
                 using (new RepositoryContext())
                 {
                     const string purpose = "ExternalIntegration.ExternalIntegrator.PooledIntegratorJob.GetItemsToProcess";
@@ -199,8 +197,6 @@ namespace ExternalIntegration.ExternalIntegratorBase
                         LogItemsToProcess(finalItems);
                     }
                 }
-
-                #endregion Scope Block
             }
             return finalItems;
         }
@@ -215,7 +211,6 @@ namespace ExternalIntegration.ExternalIntegratorBase
             PagedList<PlatformExternalItemGetNextConfiguredItemsQueryResultSet> items = null;
             while (searchItems)
             {
-                #region Scope Block
                 try
                 {
                     // A failed read is logged and ends the search.
@@ -340,7 +335,6 @@ namespace ExternalIntegration.ExternalIntegratorBase
                 {
                     searchItems = false;
                 }
-                #endregion Scope Block
             }
         }
 
@@ -377,7 +371,6 @@ namespace ExternalIntegration.ExternalIntegratorBase
         /// </summary>
         private static DependenciesEvaluationResult CheckDependencies(PagedList<PlatformExternalItemGetNextConfiguredItemsQueryResultSet> list)
         {
-            #region Scope Block
             lock (PPCsLockObject)
             {
                 if (PPCs == null)
@@ -498,7 +491,6 @@ namespace ExternalIntegration.ExternalIntegratorBase
             }
 
             return retVal;
-            #endregion Scope Block
         }
 
         /// <summary>
