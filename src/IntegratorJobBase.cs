@@ -53,7 +53,7 @@ namespace ExternalIntegration.ExternalIntegratorBase
         /// Formatted as machine name, then service name; for machine "SRV01" and service
         /// "Integrator" this gives "SRV01.Integrator".
         /// </summary>
-        private string completeServiceName = "{0}.{1}";
+        private string completeServiceNameFormat = "{0}.{1}";
 
         public string queryToRun { get; set; }
 
@@ -438,8 +438,8 @@ namespace ExternalIntegration.ExternalIntegratorBase
                                     {
                                         // A dependency that is itself in this page has not run
                                         // yet, so the item waits for a later poll.
-                                        var operationUniqueName = integration.Items.FirstOrDefault(inList => inList.OperationUniqueName == dependentAction.UniqueName);
-                                        if (operationUniqueName == null)
+                                        var dependencyInPage = integration.Items.FirstOrDefault(inList => inList.OperationUniqueName == dependentAction.UniqueName);
+                                        if (dependencyInPage == null)
                                         {
                                             //Query platform for items, because this can dependent on previous itens on process
                                             var iname = dependentAction.IntegrationName;
@@ -538,7 +538,7 @@ namespace ExternalIntegration.ExternalIntegratorBase
         /// </summary>
         private string GetCompleteServiceName()
         {
-            return string.Format(completeServiceName, Environment.MachineName, CurrentServiceName);
+            return string.Format(completeServiceNameFormat, Environment.MachineName, CurrentServiceName);
         }
 
         private void LogItemsFromQuery(int startIndex, int endIndex, int maximumNumberOfItems, PagedList<PlatformExternalItemGetNextConfiguredItemsQueryResultSet> items)
