@@ -124,7 +124,7 @@ namespace ExternalIntegration.ExternalIntegratorBase
                         ResponsibleUser = CommonSettings.SystemUserCode,
                         LoggedCompanyCode = CommonSettings.SystemCompanyCode
                     };
-                    using (var businessTransaction = new BusinessTransaction(purpose, appInfo, sessionInfo, new ProcessInfo(), false))
+                    using (new BusinessTransaction(purpose, appInfo, sessionInfo, new ProcessInfo(), false))
                     {
                         PlatformExternalItem.Repository.PlatformExternalItemRetryItemsByExecutor(GetCompleteServiceName());
                     }
@@ -344,7 +344,7 @@ namespace ExternalIntegration.ExternalIntegratorBase
         /// </summary>
         private PlatformExternalItemItemToProcess GetPlatformExternalItemItemToProcess(PlatformExternalItemGetNextConfiguredItemsQueryResultSet item)
         {
-            var itemToProcess = new PlatformExternalItemItemToProcess
+            return new PlatformExternalItemItemToProcess
             {
                 CatalogName = item.CatalogName,
                 CatalogVersion = item.CatalogVersion,
@@ -362,7 +362,6 @@ namespace ExternalIntegration.ExternalIntegratorBase
                 UserCode = item.UserCode,
                 VersionNumber = item.VersionNumber
             };
-            return itemToProcess;
         }
 
         /// <summary>
